@@ -1,0 +1,7 @@
+namespace VELTADEX.PortalCondomino.Entities
+{
+  public class AdminData
+  {
+    public int Id { get; set; }
+  }
+}
