@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using VELTADEX.PortalCondomino.Entities.Users;
@@ -32,9 +33,11 @@ namespace VELTADEX.PortalCondominio.Services.Tests
     [Fact]
     public async Task CreateUser_StoresTheUserUnderTheNextId()
     {
-      await Users.CreateUser(new User { VATNumber = "509876543", Name = "Rui Costa", Email = "rui@example.com", Password = "rui" });
+      Assert.True(await Users.CreateUser(new User { VATNumber = "509876543", Name = "Rui Costa", Email = "rui@example.com", Password = "rui" }));
 
       Assert.Equal("509876543", Users.GetUser(2).VATNumber);
+      Assert.False(await Users.CreateUser(Users.GetUser(1)));
+      Assert.Equal(2, Store.Users.Count);
     }
 
     [Fact]
@@ -62,7 +65,10 @@ namespace VELTADEX.PortalCondominio.Services.Tests
 
       var sent = Assert.Single(Mail.Sent);
       Assert.Equal("ana@example.com", sent.To);
-      Assert.Equal(Assert.Single(Store.UserResetPasswordRequests).ResetUrl, "https://portal/Account/ResetPassword?id=" + MailedToken());
+      var request = Assert.Single(Store.UserResetPasswordRequests);
+      Assert.Equal(request.ResetUrl, "https://portal/Account/ResetPassword?id=" + MailedToken());
+      // The token holds more than the user's id and the time of the request.
+      Assert.NotEqual("1_" + request.CreatedAt.ToBinary(), Encoding.UTF8.GetString(Convert.FromBase64String(MailedToken())));
     }
 
     [Fact]
@@ -79,6 +85,10 @@ namespace VELTADEX.PortalCondominio.Services.Tests
 
       Assert.True((await Users.ResetPassword(MailedToken(), "nova", "nova")).Success);
       Assert.Equal("nova", Users.GetUser(1).Password);
+
+      // A request made 23 hours 59 minutes ago is still within its 24 hours, on whatever day it was made.
+      Store.UserResetPasswordRequests.Add(new UserResetPasswordRequest { Id = 2, UserId = 1, ResetUrl = "https://portal/Account/ResetPassword?id=MV8x", CreatedAt = DateTime.Now.AddMinutes(-1439) });
+      Assert.True((await Users.ResetPassword("MV8x", "outra", "outra")).Success);
     }
 
     [Fact]
@@ -100,7 +110,7 @@ namespace VELTADEX.PortalCondominio.Services.Tests
     [Fact]
     public async Task SetStatus_DeactivatesTheUser()
     {
-      await Users.SetStatus(1, false);
+      Assert.True(await Users.SetStatus(1, false));
 
       Assert.False(Users.GetUser(1).Active);
     }
@@ -108,7 +118,7 @@ namespace VELTADEX.PortalCondominio.Services.Tests
     [Fact]
     public async Task SetStatus_OnAnUnknownId_ChangesNothing()
     {
-      await Users.SetStatus(2, false);
+      Assert.False(await Users.SetStatus(2, false));
 
       Assert.True(Assert.Single(Store.Users).Active);
     }

@@ -74,9 +74,9 @@ namespace VELTADEX.PortalCondomino.Services.Entidades
             }
         }
 
-        public async Task CreateUser(User user)
+        public async Task<bool> CreateUser(User user)
         {
-            await this.Create(user);
+            return await this.Create(user);
         }
 
         public async Task<Result> ChangePassword(int userid, string current, string replacement, string confirmation)
@@ -153,7 +153,7 @@ namespace VELTADEX.PortalCondomino.Services.Entidades
 
                     if (found != null && !found.Used)
                     {
-                        TimeSpan t = SharedExtensions.ToDayEnd(DateTime.Now) - found.CreatedAt;
+                        TimeSpan t = DateTime.Now - found.CreatedAt;
                         if (t.TotalDays <= 1)
                         {
                             found.Used = true;
@@ -202,7 +202,7 @@ namespace VELTADEX.PortalCondomino.Services.Entidades
             if (user != null)
             {
                 DateTime cr = DateTime.Now;
-                string link = context + "/Account/ResetPassword?id=" + Base64Encode(user.Id + "_" + cr.ToBinary());
+                string link = context + "/Account/ResetPassword?id=" + Base64Encode(user.Id + "_" + cr.ToBinary() + "_" + System.Security.Cryptography.RandomNumberGenerator.GetHexString(32));
                 if (await this.CreateUserResetPasswordRequest(new UserResetPasswordRequest
                 {
                     CreatedAt = cr,
@@ -224,19 +224,19 @@ namespace VELTADEX.PortalCondomino.Services.Entidades
             return res;
         }
 
-        public async Task SetStatus(int id, bool status)
+        public async Task<bool> SetStatus(int id, bool status)
         {
             User user = GetUser(id);
 
             if (user == null)
             {
-                return;
+                return false;
             }
 
             using (AuthContext dbContext = new AuthContext())
             {
                 user.Active = status;
-                await Update(user);
+                return await Update(user);
             }
         }
 
